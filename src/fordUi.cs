@@ -1,0 +1,13 @@
+namespace ford
+{
+    public class fordUi
+    {
+        public static void Create()
+        {
+        }
+
+        public fordUi()
+        {
+        }
+    }
+}
