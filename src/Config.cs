@@ -39,7 +39,7 @@ namespace ford
 
         public static void RegisterSettingsUI(ModBase mod)
         {
-            SUI.SettingsRegistry.CreateSettings(mod, null, typeof(Config));
+            SUI.SettingsRegistry.CreateSettings(mod, null, typeof(Config), callback: OnSettingsUiClosed);
         }
 
         public static event Action? OnSettingsClosedEvent;
