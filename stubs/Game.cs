@@ -1,5 +1,6 @@
 // Stand-in for the game, Sons of the Forest: the local player and Kevin ("Robby"), whom it puts into the world.
 using Sons.Ai.Vail;
+using SonsSdk;
 using UnityEngine;
 
 namespace TheForest.Utils
@@ -14,10 +15,13 @@ namespace TheForest.Utils
     {
         public static GameObject Kevin { get; private set; } = null!;
 
-        // The player stands near the carrier's default spot; Kevin, a root with a CharacterController and his actor, away from him.
+        // The player stands near the carrier's default spot, out of menu mode; Kevin, a root with a CharacterController and his actor, away from him.
         public static void Load()
         {
             GameObject.scene.Clear();
+            SonsTools.InMenuMode = false;
+            Cursor.visible = false;
+            Cursor.lockState = CursorLockMode.Locked;
             LocalPlayer.Transform = new GameObject("LocalPlayer").transform;
             LocalPlayer.Transform.position = new Vector3(-1700f, 12f, 690f);
             Kevin = new GameObject("Robby");

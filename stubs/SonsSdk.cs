@@ -19,7 +19,7 @@ namespace SonsSdk
     public static class SonsTools
     {
         // Host side: whether the game is in menu mode.
-        public static bool InMenuMode { get; private set; }
+        public static bool InMenuMode { get; internal set; }
 
         public static void MenuMode(bool enable)
         {

@@ -43,7 +43,7 @@ namespace UnityEngine
 
     public static class Cursor
     {
-        public static bool visible = true;
+        public static bool visible;
         public static CursorLockMode lockState;
     }
 
