@@ -294,8 +294,6 @@ namespace ford
             cageRb.useGravity = false;
             cageRb.interpolation = RigidbodyInterpolation.Interpolate;
 
-            Vector3 bridgeOffset = this.bridgeOffset;
-
             CreateInvisibleWall(cageRoot.transform, bridgeOffset + new Vector3(0, 3, 5.25f), new Vector3(10, 10, 10));
             CreateInvisibleWall(cageRoot.transform, bridgeOffset + new Vector3(0, 3, -5.25f), new Vector3(10, 10, 10));
             CreateInvisibleWall(cageRoot.transform, bridgeOffset + new Vector3(-5.25f, 3, 0), new Vector3(10, 10, 24));
@@ -314,8 +312,7 @@ namespace ford
             if (carrierInstance == null) return;
             Vector3 pos = carrierInstance.transform.position;
             Vector3 euler = carrierInstance.transform.rotation.eulerAngles;
-            float y = euler.y;
-            string saveData = $"{pos.x.ToString(System.Globalization.CultureInfo.InvariantCulture)},{pos.y.ToString(System.Globalization.CultureInfo.InvariantCulture)},{pos.z.ToString(System.Globalization.CultureInfo.InvariantCulture)},{y.ToString(System.Globalization.CultureInfo.InvariantCulture)}";
+            string saveData = $"{pos.x.ToString(System.Globalization.CultureInfo.InvariantCulture)},{pos.y.ToString(System.Globalization.CultureInfo.InvariantCulture)},{pos.z.ToString(System.Globalization.CultureInfo.InvariantCulture)},{euler.y.ToString(System.Globalization.CultureInfo.InvariantCulture)}";
 
             switch (index)
             {
