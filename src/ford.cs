@@ -199,18 +199,18 @@ namespace ford
             }
             currentY += gap;
             
-            float saveWidth = 250f;
-            float gotoWidth = 140f;
+            float gotoWidth = 250f;
+            float saveWidth = 140f;
             
             for (int i = 0; i < 5; i++)
             {
                 float rowY = currentY + gap * i + 15f;
-                if (GUI.Button(new Rect(btnX, rowY, saveWidth, btnH), $"User {i+1}"))
+                if (GUI.Button(new Rect(btnX, rowY, gotoWidth, btnH), $"User {i+1}"))
                 {
                     Config.CarrierLocation.Value = 5 + i;
                     ApplyCarrierLocation();
                 }
-                if (GUI.Button(new Rect(btnX + saveWidth + 10f, rowY, gotoWidth, btnH), "Save"))
+                if (GUI.Button(new Rect(btnX + gotoWidth + 10f, rowY, saveWidth, btnH), "Save"))
                 {
                     SaveUserLocation(i + 1);
                 }
